@@ -106,6 +106,7 @@ public class JobTests
         Plugin.Toggle();
         foreach (var flag in new[] { "isPlayerControlled", "isPlayerDead", "inTerminalMenu", "isTypingChat", "performingEmote", "isMenuOpen" })
         {
+            Game.Frame();
             Game.Set(flag, flag != "isPlayerControlled");
             Assert.StartsWith(FirstPerson, Game.Frame());
             Game.Set(flag, flag == "isPlayerControlled");
@@ -120,10 +121,10 @@ public class JobTests
             Game.Set(flag, true);
             Keyboard.Press("<Keyboard>/f6");
             Game.Set(flag, false);
+            Assert.False(Plugin.Active);
         }
         GameNetworkManager.Instance.localPlayerController = null;
         Keyboard.Press("<Keyboard>/f6");
-        Assert.False(Plugin.Active);
         Assert.Null(Plugin.Toggle());
     }
 
