@@ -28,11 +28,10 @@ namespace UnityEngine.InputSystem
 
     public static class Keyboard
     {
-        // Control paths ignore case.
         public static void Press(string path)
         {
             foreach (var action in InputAction.enabled.ToList())
-                if (string.Equals(action.binding, path, StringComparison.OrdinalIgnoreCase)) action.Perform();
+                if (action.binding == path) action.Perform();
         }
     }
 }
