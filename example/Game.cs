@@ -60,7 +60,7 @@ public static class Game
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static int ViewState(PlayerControllerB p) => (int)p.GetComponent<ViewStateManager>().GetViewState();
 
-    // Sets one of the flags that the plug-in reads; false when there is no such flag.
+    // Sets a flag that the plug-in reads; false when there is none.
     public static bool Set(string flag, bool value)
     {
         object target = flag == "isMenuOpen" ? Local.quickMenuManager : Local;

@@ -30,7 +30,7 @@ namespace UnityEngine.InputSystem
     {
         public static void Press(string path)
         {
-            foreach (var action in InputAction.enabled.ToList())
+            foreach (var action in InputAction.enabled)
                 if (action.binding == path) action.Perform();
         }
     }

@@ -10,7 +10,6 @@ public class JobTests
 {
     private const string Config = "BepInEx/config/zenlebex.lethalcompany.thirdpersonf5.cfg";
     private const string FirstPerson = "camera (0.00, 1.60, 0.00), layer 23 in mask: False, body shadows: ShadowsOnly, arms: True";
-    private const string PulledIn = "camera (0.13, 1.68, -0.75)";
 
     static JobTests()
     {
@@ -85,8 +84,8 @@ public class JobTests
         StartOfRound.Instance = null;
         var frame = Game.Frame();
         StartOfRound.Instance = round;
-        Assert.StartsWith(PulledIn, frame);
-        Assert.StartsWith(PulledIn, FrameWithWallBehind(Game.RoomLayer));
+        Assert.StartsWith("camera (0.13, 1.68, -0.75)", frame);
+        Assert.StartsWith("camera (0.13, 1.68, -0.75)", FrameWithWallBehind(Game.RoomLayer));
     }
 
     [Fact]
