@@ -70,6 +70,13 @@ public static class Game
         return true;
     }
 
+    // A wall that far behind the local player's body, on that layer.
+    public static void WallBehind(float metres, int layer)
+    {
+        var forward = Local.gameplayCamera.transform.forward;
+        Physics.Walls.Add((Local.transform.position - forward * metres, forward, layer));
+    }
+
     // Runs one frame and tells what it shows.
     public static string Frame()
     {
@@ -84,20 +91,17 @@ public static class Game
     public static void Main(string[] args)
     {
         Start(args);
+        var menu = MenuApi.Entries.FirstOrDefault(e => e.Label == "Third person");
         for (string line; (line = Console.ReadLine()) != null;)
         {
             var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var menu = MenuApi.Entries.FirstOrDefault(e => e.Label == "Third person");
             switch ((words.FirstOrDefault(), words.Length))
             {
                 case ("join", 1): GameNetworkManager.Instance.localPlayerController = Local; break;
                 case ("leave", 1): GameNetworkManager.Instance.localPlayerController = null; break;
                 case ("key", 2): Keyboard.Press(words[1]); break;
                 case ("set", 3) when bool.TryParse(words[2], out var value) && Set(words[1], value): break;
-                case ("wall", 2) when float.TryParse(words[1], out var metres):
-                    var forward = Local.gameplayCamera.transform.forward;
-                    Physics.Walls.Add((Local.transform.position - forward * metres, forward, RoomLayer));
-                    break;
+                case ("wall", 2) when float.TryParse(words[1], out var metres): WallBehind(metres, RoomLayer); break;
                 case ("frame", 1): Console.WriteLine(Frame()); break;
                 case ("menu", _) when menu == null: Console.WriteLine("ModMenu is not installed"); break;
                 case ("menu", 1):

@@ -32,7 +32,7 @@ public class JobTests
 
     private static string FrameWithWallBehind(int layer)
     {
-        Physics.Walls.Add((new Vector3(0, 0, -1), new Vector3(0, 0, 1), layer));
+        Game.WallBehind(1, layer);
         return Game.Frame();
     }
 
