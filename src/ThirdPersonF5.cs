@@ -189,10 +189,10 @@ namespace ThirdPersonF5
             Vector3 wanted = pos - eyes;
             float wantedDist = wanted.magnitude;
             // Without StartOfRound every layer is hit, including ones the game mask would exclude.
-            int map = StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : ~0;
+            int layerMask = StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : ~0;
             if (wantedDist > 0.001f && Physics.SphereCast(
                     eyes, 0.2f, wanted / wantedDist, out var hit,
-                    wantedDist, map, QueryTriggerInteraction.Ignore))
+                    wantedDist, layerMask, QueryTriggerInteraction.Ignore))
                 pos = eyes + wanted / wantedDist * Mathf.Max(hit.distance - 0.05f, 0.1f);
 
             // Saved only after Restore above, so the stored values are the real first-person ones.
