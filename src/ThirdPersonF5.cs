@@ -150,7 +150,7 @@ namespace ThirdPersonF5
             };
         }
 
-        // Partitioned: the method needs the asset type, so it must only JIT
+        // The method needs the asset type, so it must only JIT
         // once InputUtils is confirmed present.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static InputAction FromInputUtils() => ThirdPersonInputs.Instance.Toggle;
