@@ -30,7 +30,7 @@ namespace ThirdPersonF5
     [BepInDependency("zenlebex.lethalcompany.modmenu", BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
-        internal static new ManualLogSource Log;
+        internal static ManualLogSource Log;
         internal static ConfigEntry<float> Distance, Height, Side;
         // Used only when InputUtils is absent.
         internal static ConfigEntry<string> ToggleKey;
